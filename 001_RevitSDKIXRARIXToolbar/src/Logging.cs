@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+using Autodesk.Revit;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace Revit.SDK.IXRARIX.Toolbar
+{
+    internal class Logging
+    {
+        public static IDictionary<string, string> GetJournalData(ExternalCommandData revit)
+        {
+            return revit.JournalData;
+        }
+
+        /// <summary>
+        /// Add throws if s1 is already a key in dataMap, so each journal entry name can be written
+        /// only once per command run.
+        /// </summary>
+        public static void WriteToJournalFile(ref IDictionary<string, string> dataMap, string s1, string s2)
+        {
+            dataMap.Add(s1, s2);
+        }
+    }
+}

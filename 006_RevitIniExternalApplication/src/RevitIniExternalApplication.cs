@@ -1,0 +1,188 @@
+namespace RevitIniExternalApplication {
+    class RevitIniExternalApplication {
+        public static void Main(string[] args) {
+            try {
+                string assemblyPath = null;
+
+                string section = "[ExternalApplications]";
+                string className = "Revit.SDK.IXRARIX.Toolbar.CreateToolbar";
+                string eaName = "IXRARIX VE-Ware and VE Toolkits";
+                string eaDescription = "Provides access to IXRARIX VE-Ware and VE Toolkits";
+
+                if (args.Length >= 2)
+                {
+                    assemblyPath = args[1];
+                    if (args[0].IndexOf("x64") > 0 && assemblyPath.IndexOf(" (x86)") > 0)
+                    {
+                        // remove location string for 32-bit programs, to get location within x64 program directory
+                        assemblyPath = assemblyPath.Remove(assemblyPath.IndexOf(" (x86)"), 6);
+                    }
+                }
+
+                // if no assemblypath was supplied as 2nd parameter or specified file cannot be found
+                if (assemblyPath == null || !System.IO.File.Exists(assemblyPath))
+                {
+                    System.Environment.ExitCode = 1;
+                    throw new System.IO.FileNotFoundException(
+                        ".ini file was not supplied as 2nd parameter or does not exist at supplied location");
+                }
+
+                // read into iniContents
+                System.IO.StreamReader reader = System.IO.File.OpenText(assemblyPath);
+                string iniContents = reader.ReadToEnd().Replace(System.Environment.NewLine, "\n");
+                reader.Dispose();
+
+                // find existing IXRARIX toolbar/ribbonbar entries
+                int sectionlocation = iniContents.IndexOf(section);
+
+                //-install or remove entry into .ini
+                if (!args[0].Contains("remove")) //-install
+                {
+                    string ixrarixAssemblyFilename = args[0];
+                    if (ixrarixAssemblyFilename.IndexOf("Ribbon") > 0)
+                    {
+                        className = "Revit.SDK.IXRARIX.Ribbonbar.CreateRibbonbar";
+                    }
+                    string addition = "EAName1=" + eaName + "\nEAClassName1=" + className + "\nEAAssembly1=" + ixrarixAssemblyFilename + "\nEADescription1=" + eaDescription + "\n";
+
+                    if (sectionlocation < 0) // external applications are not present in .ini 
+                    {
+                        iniContents += (section + "\nEACount=1\n" + addition);
+                    }
+                    else // external applications already exist
+                    {
+                        // find Ext. App count entry, if exists
+                        int eacountlocation = iniContents.IndexOf("EACount", sectionlocation);
+                        if (eacountlocation < 0) // count entry does not exist
+                        {
+                            iniContents = iniContents.Replace(section, section + "\nEACount=1\n" + addition);
+                        }
+                        else // count entry exists
+                        {
+                            // remove old IXRARIX toolbar/ribbonbar entries, if exist
+                            int ixrarixExtAppLineStart = iniContents.IndexOf("IXRARIX VE Toolbar", sectionlocation);
+                            if (ixrarixExtAppLineStart > 0)
+                            {
+                                int ixrarixExtAppAssemblyPropertyStart = ixrarixExtAppLineStart - 8;
+                                int ixrarixExtAppAssemblyPathStart = iniContents.IndexOf("EAAssembly", ixrarixExtAppAssemblyPropertyStart) + 12;
+                                string ixrarixExtAppAssemblyPath = iniContents.Substring(ixrarixExtAppAssemblyPathStart,
+                                    iniContents.IndexOf("\n", ixrarixExtAppAssemblyPathStart) - ixrarixExtAppAssemblyPathStart);
+                                if (ixrarixExtAppAssemblyPropertyStart > 0
+                                      && !System.IO.File.Exists(ixrarixExtAppAssemblyPath))
+                                {
+                                    for (int lines = 0; lines != 4; ++lines)
+                                    {
+                                        ixrarixExtAppLineStart = iniContents.IndexOf("\n", ixrarixExtAppLineStart + 1);
+                                    }
+                                    iniContents = iniContents.Remove(ixrarixExtAppAssemblyPropertyStart, ixrarixExtAppLineStart - ixrarixExtAppAssemblyPropertyStart + 1);
+                                }
+                            }
+
+                            //update Ext. App count
+                            int extappcount = 1;
+                            for (int extapp = 1; extapp < 10; ++extapp)
+                            {
+                                if (iniContents.IndexOf("EAAssembly" + extapp, sectionlocation) > 0)
+                                {
+                                    extappcount++;
+                                }
+                            }
+
+                            int eacountlocationEnd = iniContents.IndexOf("\n", eacountlocation + 1);
+                            string origEACountLine = iniContents.Substring(eacountlocation, eacountlocationEnd - eacountlocation);
+                            iniContents = iniContents.Replace(origEACountLine, "EACount=" + extappcount);
+
+                            // update extension application number suffix
+                            if (iniContents.IndexOf("EAAssembly" + extappcount, sectionlocation) < 0) // number doesn't already exist
+                            {
+                                addition = addition.Replace("1=", extappcount + "=");
+                            }
+                            else // number already existed, remove empty entries
+                            {
+                                int removalSuffix = 1;
+                                while (iniContents.IndexOf("EAAssembly" + removalSuffix, sectionlocation) > 0)
+                                {
+                                    removalSuffix++;
+                                }
+                                if (extappcount > 1)
+                                {
+                                    addition = addition.Replace("1=", removalSuffix + "=");
+                                }
+                            }
+
+                            int extappstart = iniContents.IndexOf("[", eacountlocation + 1); // section after all EXTERNAL APPLICATION entries
+                            if (extappstart < 0)
+                            {
+                                iniContents += addition;
+                            }
+                            else
+                            {
+                                iniContents = iniContents.Insert(extappstart, addition);
+                            }
+                        }
+                    }
+                }
+                else //-remove
+                {
+                    if (sectionlocation > 0) // toolbar/ribbonbar entries are present
+                    {
+                        int removalLineStart = iniContents.IndexOf(eaName, sectionlocation); // "IXRARIX VE Toolbar" or similar 
+                        int removalLineFirstProperty = removalLineStart - 8; // "EAName" property
+                        if (removalLineFirstProperty > 0)
+                        {
+                            for (int lines = 0; lines != 4; ++lines)
+                            {
+                                removalLineStart = iniContents.IndexOf("\n", removalLineStart + 1);
+                            }
+                            iniContents = iniContents.Remove(removalLineFirstProperty, removalLineStart - removalLineFirstProperty + 1);
+                        }
+
+                        //update Ext. App count
+                        int extappcount = 1;
+                        int removalSuffix = 0;
+                        while (extappcount < 10)
+                        {
+                            if (iniContents.IndexOf("EAAssembly" + extappcount, sectionlocation) > 0)
+                            {
+                                removalSuffix++;
+                            }
+                            extappcount++;
+                        }
+
+                        int countLocationStart = iniContents.IndexOf("EACount=", sectionlocation);
+                        int countLocationEnd = iniContents.IndexOf("\n", countLocationStart + 1);
+                        // get old external application count line
+                        string origEACountLine = iniContents.Substring(countLocationStart, countLocationEnd - countLocationStart);
+                        // replace original line with updated line
+                        iniContents = iniContents.Replace(origEACountLine, "EACount=" + removalSuffix);
+                    }
+                }
+
+                // read in file permissions, remove old file
+                System.Security.AccessControl.FileSecurity fileSec = System.IO.File.GetAccessControl(assemblyPath);
+                System.IO.File.Copy(assemblyPath, assemblyPath + ".bak", true);
+                System.IO.File.Delete(assemblyPath);
+
+                // write out to file
+                System.IO.StreamWriter sw = new System.IO.StreamWriter(assemblyPath);
+                sw.Write(iniContents.Replace("\n", System.Environment.NewLine));
+                sw.Flush();
+                sw.Dispose();
+
+                // allow all users to change file
+                System.Security.Principal.SecurityIdentifier securityId = new System.Security.Principal.SecurityIdentifier(
+                    System.Security.Principal.WellKnownSidType.WorldSid, null);
+                System.Security.Principal.IdentityReference fileAccessId = securityId.Translate(typeof(System.Security.Principal.SecurityIdentifier));
+                fileSec.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(fileAccessId,
+                    System.Security.AccessControl.FileSystemRights.FullControl,
+                    System.Security.AccessControl.AccessControlType.Allow));
+                System.IO.File.SetAccessControl(assemblyPath, fileSec);
+            }
+            catch (System.Exception ex)
+            {
+                System.Console.WriteLine(ex.ToString());
+                System.Environment.ExitCode = 1;
+            }
+        }
+    }
+}
