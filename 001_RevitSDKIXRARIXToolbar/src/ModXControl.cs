@@ -200,7 +200,11 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
         public static void ShowForm(ref IDictionary<string, string> dataMap)
         {
-            GetModX().ShowForm(ref dataMap);
+            // The form fills a map of the older API's type; its entries are copied into the journal.
+            Autodesk.Revit.Collections.StringStringMap formMap = new Autodesk.Revit.Collections.StringStringMap();
+            GetModX().ShowForm(ref formMap);
+            foreach (KeyValuePair<string, string> entry in formMap)
+                dataMap[entry.Key] = entry.Value;
         }
 
         /*

@@ -141,7 +141,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
         /// </summary>
         public Result Execute(ExternalCommandData revit, ref string message, ElementSet elements)
         {
-            IDictionary<string, string> dataMap = Logging.GetJournalData(revit);
+            var dataMap = Logging.GetJournalData(revit);
 
             dataMap.Clear();
             Logging.WriteToJournalFile(ref dataMap, "IXRARIX Toolbar0", "SetProperties");

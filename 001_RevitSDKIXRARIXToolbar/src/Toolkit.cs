@@ -29,7 +29,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
         public Result Execute(ExternalCommandData revit, ref string message, ElementSet elements)
         {
-            IDictionary<string, string> dataMap = Logging.GetJournalData(revit);
+            var dataMap = Logging.GetJournalData(revit);
 
             dataMap.Clear();
             Logging.WriteToJournalFile(ref dataMap, "IXRARIX Toolbar0", "Toolkit");

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using Autodesk.Revit;
 using Autodesk.Revit.Collections;
 using Autodesk.Revit.Exceptions;
+using JalneNia;
 
 
 namespace Revit.SDK.IXRARIX.Toolbar

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.DB.Events;
 using System.Windows.Media.Imaging;
 using System.Windows.Forms;
 

@@ -183,7 +183,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 				// folder is cased. The result is a path to a sibling file in the same folder.
 				SDKPath = SDKPath.ToLower();
 				//executable path
-				string Commands = SDKPath.Replace("melvonix.dll", "iesrevitcommands600.dll");
+				string Commands = SDKPath.Replace("melvonix.dll", "ixrarixrevitcommands600.dll");
 				// images path
 				string Image = SDKPath.Replace("melvonix.dll", "vetoolbar.bmp");
 
