@@ -136,6 +136,13 @@ namespace Autodesk.Revit.DB
             PathName = saved ? Path.GetFullPath(modelFile).Replace('/', '\\') : "";
         }
 
+        /// <summary>The elements of the energy settings' export category, rooms when none is set.</summary>
+        internal IEnumerable<Element> ExportedElements()
+        {
+            ElementId category = EnergyDataSettings.ExportCategory ?? new ElementId((int)BuiltInCategory.OST_Rooms);
+            return Elements.Where(e => (int)e.Category == category.IntegerValue);
+        }
+
         internal Element Add(Element element)
         {
             element.Id = new ElementId(m_nextId++);
@@ -166,9 +173,8 @@ namespace Autodesk.Revit.DB
         public bool Export(string folder, string name, GBXMLExportOptions options)
         {
             XNamespace gb = "http://www.gbxml.org/schema";
-            int category = EnergyDataSettings.ExportCategory == null ? (int)BuiltInCategory.OST_Rooms : EnergyDataSettings.ExportCategory.IntegerValue;
             XElement building = new XElement(gb + "Building", new XAttribute("id", "aim0001"), new XAttribute("buildingType", "Unknown"));
-            foreach (Element e in Elements.Where(e => (int)e.Category == category))
+            foreach (Element e in ExportedElements())
             {
                 building.Add(new XElement(gb + "Space", new XAttribute("id", "aim" + e.Id.IntegerValue), new XElement(gb + "Name", e.Name)));
             }
@@ -242,8 +248,7 @@ namespace Autodesk.Revit.DB.Analysis
         /// <summary>Throws when the export category has no elements to build the model from.</summary>
         public static EnergyAnalysisDetailModel Create(Document document, EnergyAnalysisDetailModelOptions options)
         {
-            ElementId category = document.EnergyDataSettings.ExportCategory ?? new ElementId((int)BuiltInCategory.OST_Rooms);
-            if (!document.Elements.Any(e => (int)e.Category == category.IntegerValue))
+            if (!document.ExportedElements().Any())
             {
                 throw new Exceptions.ArgumentException("There are no elements of the export category in the document.");
             }
