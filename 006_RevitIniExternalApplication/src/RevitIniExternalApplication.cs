@@ -60,7 +60,7 @@ namespace RevitIniExternalApplication {
                         else // count entry exists
                         {
                             // remove old IXRARIX toolbar/ribbonbar entries, if exist
-                            int ixrarixExtAppLineStart = iniContents.IndexOf("IXRARIX VE Toolbar", sectionlocation);
+                            int ixrarixExtAppLineStart = iniContents.IndexOf(eaName, sectionlocation);
                             if (ixrarixExtAppLineStart > 0)
                             {
                                 int ixrarixExtAppAssemblyPropertyStart = ixrarixExtAppLineStart - 8;
@@ -89,6 +89,11 @@ namespace RevitIniExternalApplication {
                             }
 
                             int eacountlocationEnd = iniContents.IndexOf("\n", eacountlocation + 1);
+                            if (eacountlocationEnd < 0) // count entry is the last line and has no line end
+                            {
+                                iniContents += "\n";
+                                eacountlocationEnd = iniContents.Length - 1;
+                            }
                             string origEACountLine = iniContents.Substring(eacountlocation, eacountlocationEnd - eacountlocation);
                             iniContents = iniContents.Replace(origEACountLine, "EACount=" + extappcount);
 
@@ -124,17 +129,27 @@ namespace RevitIniExternalApplication {
                 }
                 else //-remove
                 {
-                    if (sectionlocation > 0) // toolbar/ribbonbar entries are present
+                    if (sectionlocation >= 0) // toolbar/ribbonbar entries are present
                     {
                         int removalLineStart = iniContents.IndexOf(eaName, sectionlocation); // "IXRARIX VE Toolbar" or similar 
                         int removalLineFirstProperty = removalLineStart - 8; // "EAName" property
                         if (removalLineFirstProperty > 0)
                         {
+                            int removedNumber = iniContents[removalLineStart - 2] - '0';
                             for (int lines = 0; lines != 4; ++lines)
                             {
                                 removalLineStart = iniContents.IndexOf("\n", removalLineStart + 1);
                             }
                             iniContents = iniContents.Remove(removalLineFirstProperty, removalLineStart - removalLineFirstProperty + 1);
+
+                            // the entries after the removed one move down a number, so none lies beyond the count
+                            for (int extapp = removedNumber + 1; extapp < 10; ++extapp)
+                            {
+                                foreach (string property in new string[] { "EAName", "EAClassName", "EAAssembly", "EADescription" })
+                                {
+                                    iniContents = iniContents.Replace(property + extapp + "=", property + (extapp - 1) + "=");
+                                }
+                            }
                         }
 
                         //update Ext. App count
@@ -151,6 +166,11 @@ namespace RevitIniExternalApplication {
 
                         int countLocationStart = iniContents.IndexOf("EACount=", sectionlocation);
                         int countLocationEnd = iniContents.IndexOf("\n", countLocationStart + 1);
+                        if (countLocationEnd < 0) // count entry is the last line and has no line end
+                        {
+                            iniContents += "\n";
+                            countLocationEnd = iniContents.Length - 1;
+                        }
                         // get old external application count line
                         string origEACountLine = iniContents.Substring(countLocationStart, countLocationEnd - countLocationStart);
                         // replace original line with updated line
@@ -169,12 +189,12 @@ namespace RevitIniExternalApplication {
                 sw.Flush();
                 sw.Dispose();
 
-                // allow all users to change file
+                // allow all users to read file
                 System.Security.Principal.SecurityIdentifier securityId = new System.Security.Principal.SecurityIdentifier(
                     System.Security.Principal.WellKnownSidType.WorldSid, null);
                 System.Security.Principal.IdentityReference fileAccessId = securityId.Translate(typeof(System.Security.Principal.SecurityIdentifier));
                 fileSec.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(fileAccessId,
-                    System.Security.AccessControl.FileSystemRights.FullControl,
+                    System.Security.AccessControl.FileSystemRights.ReadAndExecute,
                     System.Security.AccessControl.AccessControlType.Allow));
                 System.IO.File.SetAccessControl(assemblyPath, fileSec);
             }
