@@ -63,6 +63,7 @@ namespace Tests
         [Theory]
         [InlineData(1, "room: Office", "saved: yes", "Your model doesn't have any bounded spaces")]
         [InlineData(0, "space: Office", "saved: yes", "Your model doesn't have any bounded rooms")]
+        [InlineData(1, "space: Office, unbounded", "saved: yes", "Your model doesn't have any bounded spaces")]
         [InlineData(1, "space: Office", "saved: no", "Please open a valid Revit model or save your current project prior to running import model")]
         public void ImportModelFailsWithItsMessage(int exportCategory, string element, string saved, string message)
         {

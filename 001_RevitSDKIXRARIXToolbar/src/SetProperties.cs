@@ -56,8 +56,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
         }
 
         /// <summary>
-        /// Counts rooms or spaces depending on the export-category setting; any element of that
-        /// category counts, whether bounded or not.
+        /// Looks for a bounded room or space, depending on the export-category setting.
         /// </summary>
         private Boolean CheckMEP2011Loop()
         {
@@ -73,11 +72,14 @@ namespace Revit.SDK.IXRARIX.Toolbar
                 elements = theCollection.OfCategory(Autodesk.Revit.DB.BuiltInCategory.OST_Rooms).ToElements();
             }
 
-            if (elements.Count <= 0)
+            foreach (Element element in elements)
             {
-                return false; 
+                if (IsMEPSpace(element) || IsRoom(element))
+                {
+                    return true;
+                }
             }
-            return true;
+            return false;
         }
 
         private Boolean IsRoom(Element element)
@@ -94,11 +96,14 @@ namespace Revit.SDK.IXRARIX.Toolbar
         {
                 FilteredElementCollector theCollection = new FilteredElementCollector(m_app.ActiveUIDocument.Document);
                 ICollection<Element> elements = theCollection.OfCategory(Autodesk.Revit.DB.BuiltInCategory.OST_Rooms).ToElements();
-                if (elements.Count <= 0)
+                foreach (Element element in elements)
                 {
-                    return false; 
+                    if (IsRoom(element))
+                    {
+                        return true;
+                    }
                 }
-                return true;
+                return false;
 
         }
 
@@ -124,9 +129,9 @@ namespace Revit.SDK.IXRARIX.Toolbar
         {
             DialogResult dr = DialogResult.Yes;
             String[] vepath = fullVEPath.Split('\\');
-            // The first path segment is the drive, for example "C:"; a UNC path gives an empty
-            // segment, which GetDriveType is given as "\".
-            if (IsNetworkOrCDDrive(vepath[0]))
+            // The first path segment is the drive, for example "C:"; for a UNC path the root is
+            // "\\server\share".
+            if (IsNetworkOrCDDrive(fullVEPath.StartsWith("\\\\") ? "\\\\" + vepath[2] + "\\" + vepath[3] : vepath[0]))
             {
                 dr = MessageBox.Show("You are potentially opening a model on a networked or CD drive - this is not recommended and some calculations may fail\n" +
                                      "To rectify press No then copy your project to your local drive", "IXRARIX Toolkit Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);  

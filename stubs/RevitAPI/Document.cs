@@ -2,6 +2,7 @@
 // text file, one "key: value" a line ('#' starts a comment):
 //   level: <name>, <elevation in feet>     ground: <level name> (the energy ground plane)
 //   room: <name>    space: <name>          modified: yes|no    saved: yes|no
+// A room or space whose name ends in ", unbounded" has no closed boundary.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,9 +49,12 @@ namespace Autodesk.Revit.DB
 
     public class SpatialElement : Element
     {
+        internal bool Bounded = true;
+
+        /// <summary>The boundary loops; null for an element with no closed boundary.</summary>
         public IList<IList<BoundarySegment>> GetBoundarySegments(SpatialElementBoundaryOptions options)
         {
-            return new List<IList<BoundarySegment>>();
+            return Bounded ? new List<IList<BoundarySegment>>() : null;
         }
     }
 
@@ -118,10 +122,10 @@ namespace Autodesk.Revit.DB
                         EnergyDataSettings.GroundPlane = Elements.OfType<Level>().First(l => l.Name == value).Id;
                         break;
                     case "room":
-                        Add(new Architecture.Room { Name = value, Category = BuiltInCategory.OST_Rooms });
+                        Add(new Architecture.Room { Name = value.Replace(", unbounded", ""), Category = BuiltInCategory.OST_Rooms, Bounded = !value.EndsWith(", unbounded") });
                         break;
                     case "space":
-                        Add(new Mechanical.Space { Name = value, Category = BuiltInCategory.OST_MEPSpaces });
+                        Add(new Mechanical.Space { Name = value.Replace(", unbounded", ""), Category = BuiltInCategory.OST_MEPSpaces, Bounded = !value.EndsWith(", unbounded") });
                         break;
                     case "modified":
                         IsModified = value == "yes";
