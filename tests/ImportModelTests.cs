@@ -28,7 +28,8 @@ namespace Tests
         {
             string model = Office();
 
-            string output = Host(Ini("toolbar"), "Revit MEP 2016", "--model", model, "--press", item.Replace("2016/", Output("2016/")));
+            // A locale whose decimal mark is a comma: the elevation is still written as 12.5.
+            string output = Run("de_DE.UTF-8", Output("host/RevitHost.exe"), Ini("toolbar"), "Revit MEP 2016", "--model", model, "--press", item.Replace("2016/", Output("2016/")));
 
             string gbXML = Path.Combine(ModelFolder, "Office" + suffix + ".xml");
             Assert.Contains("press " + item.Replace("2016/", Output("2016/")) + ": " + result, output);
@@ -62,8 +63,8 @@ namespace Tests
 
         [Theory]
         [InlineData(1, "room: Office", "saved: yes", "Your model doesn't have any bounded spaces")]
-        [InlineData(0, "space: Office", "saved: yes", "Your model doesn't have any bounded rooms")]
         [InlineData(1, "space: Office, unbounded", "saved: yes", "Your model doesn't have any bounded spaces")]
+        [InlineData(0, "space: Office", "saved: yes", "Your model doesn't have any bounded rooms")]
         [InlineData(1, "space: Office", "saved: no", "Please open a valid Revit model or save your current project prior to running import model")]
         public void ImportModelFailsWithItsMessage(int exportCategory, string element, string saved, string message)
         {

@@ -396,7 +396,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
                         // internal units, which are feet.
                         unit.Value = "Feet";
                         nelem.Attributes.Append(unit);
-                        nelem.InnerText = groundLevel.Elevation.ToString();
+                        nelem.InnerText = groundLevel.Elevation.ToString(System.Globalization.CultureInfo.InvariantCulture);
                         location.AppendChild(nelem);
                         xDoc.Save(projectInfo.m_fullVEgbXMLName);
                     }

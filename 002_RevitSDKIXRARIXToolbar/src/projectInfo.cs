@@ -390,7 +390,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 						// Level.Elevation is in Revit internal units, which are feet.
 						xmlnsAttr.Value = "Feet";
 						elevationNode.Attributes.Append( xmlnsAttr );
-						elevationNode.InnerText = ( l.Elevation ).ToString();
+						elevationNode.InnerText = ( l.Elevation ).ToString( System.Globalization.CultureInfo.InvariantCulture );
 						locationNode.AppendChild( elevationNode );
 						//save the file in place		
 						gbXMLDoc.Save( m_fullVEgbXMLName );
