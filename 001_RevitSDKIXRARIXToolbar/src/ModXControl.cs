@@ -17,8 +17,8 @@ namespace Revit.SDK.IXRARIX.Toolbar
          */
         private static ModxIface GetModX()
         {
-            // modx stays null if construction throws; callers then dereference null, so every
-            // wrapper assumes InitModx succeeded.
+            // modx stays null if construction throws, and the failure goes on to the caller, so
+            // no wrapper is handed a null control.
             if (modx == null)
             {
                 try
@@ -27,9 +27,9 @@ namespace Revit.SDK.IXRARIX.Toolbar
                 }
                 catch (Exception e)
                 {
-                    // The exception is shown to the user and swallowed, so the failure surfaces
-                    // later as a null reference in the caller.
+                    // The exception is shown to the user and passed on to the caller.
                     System.Windows.Forms.MessageBox.Show(e.ToString());
+                    throw;
                 }
             }
             return modx;

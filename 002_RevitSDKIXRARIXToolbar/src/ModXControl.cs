@@ -19,8 +19,8 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
 		private static ModxIface GetModX()
 		{
-			// If construction throws, the message is shown and modx stays null, so the next call
-			// tries again.
+			// If construction throws, the message is shown, the exception goes on to the caller
+			// and modx stays null, so the next call tries again.
 			if( null == modx )
 			{
 				try
@@ -30,6 +30,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 				catch( Exception ex )
 				{
 					MessageBox.Show( ex.ToString() );
+					throw;
 				}
 		}
 
