@@ -23,16 +23,17 @@ namespace Revit.SDK.IXRARIX.Toolbar
             nRetry = 0;
 
 
-            // Polls every 100 ms until the overwrite prompt appears; there is no timeout, so this
-            // blocks forever if the prompt never shows.
-            while(!bOverWriteNotFound)
+            // Polls every 100 ms for at most 10 s until the overwrite prompt appears, so the Join
+            // in ThreadWatchSaveAs returns even if the prompt never shows.
+            while(!bOverWriteNotFound && nRetry < 100)
             {
                 bOverWriteNotFound = genGB.IsOverWriteDisplayed();
                 Thread.Sleep(100);
                 nRetry++;
             }
             // Answers the host's yes/no overwrite prompt once it is on screen.
-            genGB.ProcessRevitYN();
+            if (bOverWriteNotFound)
+                genGB.ProcessRevitYN();
 
         }
 

@@ -20,16 +20,17 @@ namespace Revit.SDK.IXRARIX.Toolbar
 			bool dialogShown = false;
 			Int32 no_tries = 0;
 
-			// Polls every 100 ms and blocks for as long as the prompt is not reported. no_tries
-			// only counts the polls.
-			while( !dialogShown )
+			// Polls every 100 ms for at most 10 s, so the Join in ThreadWatchSaveAs returns
+			// even if the prompt never shows; only a prompt that was found is answered.
+			while( !dialogShown && no_tries < 100 )
 			{
 				dialogShown = genGB.IsOverWriteDisplayed();
 				Thread.Sleep( 100 );
 				no_tries++;
 			}
 
-			genGB.ProcessRevitYN();
+			if( dialogShown )
+				genGB.ProcessRevitYN();
 		}
 
 		public void ThreadWatchSaveAs()
