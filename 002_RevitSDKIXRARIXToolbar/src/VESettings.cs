@@ -122,7 +122,8 @@ namespace Revit.SDK.IXRARIX.Toolbar
         /// </summary>
         private void InitTooltips()
         {
-            this.m_settingsTooltip = new System.Windows.Forms.ToolTip();
+            this.components = new System.ComponentModel.Container();
+            this.m_settingsTooltip = new System.Windows.Forms.ToolTip(this.components);
             // The delays are in milliseconds: 1 s before a tooltip shows and 5 s on screen.
             this.m_settingsTooltip.AutoPopDelay = 5000;
             this.m_settingsTooltip.InitialDelay = 1000;
