@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Xunit;
@@ -15,6 +17,15 @@ namespace Tests
         private static object Field(object target, string name)
         {
             return target.GetType().GetField(name).GetValue(target);
+        }
+
+        /// <summary>The text and command of each button of the ribbon's panel whose condition holds.</summary>
+        private static List<string> Buttons(object ribbon)
+        {
+            object panel = ((IList)Field(ribbon, "m_ribbonList"))[0];
+            return ((IEnumerable)Field(panel, "items")).Cast<object>()
+                .Where(b => ((Delegate)Field(b, "display_")).DynamicInvoke().Equals(true))
+                .Select(b => Field(b, "buttonText_") + " " + ((string)Field(b, "className_")).Replace("Revit.SDK.IXRARIX.Toolbar.", "")).ToList();
         }
 
         [Theory]
@@ -34,9 +45,7 @@ namespace Tests
                 object ribbon = Activator.CreateInstance(Assembly.LoadFrom(Output(assembly)).GetType("Revit.SDK.IXRARIX.Ribbonbar.CreateRibbonbar"));
 
                 object panel = ((IList)Field(ribbon, "m_ribbonList"))[0];
-                var buttons = ((IEnumerable)Field(panel, "items")).Cast<object>()
-                    .Where(b => ((Delegate)Field(b, "display_")).DynamicInvoke().Equals(true))
-                    .Select(b => Field(b, "buttonText_") + " " + ((string)Field(b, "className_")).Replace("Revit.SDK.IXRARIX.Toolbar.", "")).ToList();
+                var buttons = Buttons(ribbon);
 
                 Assert.Equal(panelName, Field(panel, "panelName"));
                 var expected = new[] { "Import\nModel SetProperties", "VE-Ware QuickEnergy", "<VE>\nToolkit Toolkit" }
@@ -49,6 +58,20 @@ namespace Tests
             {
                 Environment.SetEnvironmentVariable("LC_ALL", null);
             }
+        }
+
+        [Theory]
+        [InlineData("2016/SelvaRia.dll")]
+        [InlineData("600/QuataVio.dll")]
+        public void RibbonLeavesOutTheEngineButtonsWhenTheEngineLibraryIsNotInstalled(string assembly)
+        {
+            EngineFile("VE.EXE");
+            EngineFile("VEWARE.EXE");
+
+            // Loaded from its bytes, the assembly has no folder, so no engine library is found beside it.
+            object ribbon = Activator.CreateInstance(Assembly.Load(File.ReadAllBytes(Output(assembly))).GetType("Revit.SDK.IXRARIX.Ribbonbar.CreateRibbonbar"));
+
+            Assert.Equal(new[] { "Import\nModel SetProperties", "VE-Ware QuickEnergy", "<VE>\nToolkit Toolkit", "Settings ShowAboutIXRARIXToolbar", "Help HelpVE", "Guidance ModelGuidance", "IXRARIX\nWebsite IESVECOM" }, Buttons(ribbon));
         }
     }
 }

@@ -236,6 +236,7 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 				{
 					version = ob.ToString();
 				}
+				registryKey.Close();
 			}
 
 			return version;
@@ -272,7 +273,7 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 		// From MSDN: http://msdn.microsoft.com/en-us/library/dd318116%28VS.85%29.aspx
 		// Returns an integer telling us the size of the return.
 		[DllImport("kernel32.dll", CharSet = CharSet.Unicode )]
-		public static extern int GetLocaleInfo(int Locale, int LCType , [In][MarshalAs(UnmanagedType.LPWStr)] string lpLCData, int cchData);
+		public static extern int GetLocaleInfo(int Locale, int LCType , [Out] System.Text.StringBuilder lpLCData, int cchData);
 
         /// <summary>
         /// if the iesoop appllication is still running close it down 
@@ -310,19 +311,27 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 			}
 			foreach (Process pr in processes)
 			{
-				if (pr.ProcessName == p1name)
+				// A process that can't be read or ended (another user's, or one that has exited
+				// meanwhile) is left alone.
+				try
 				{
-					// The && short-circuits, so the user is only prompted for an "iesoop" process
-					// whose executable matches the VE install path, never for one of the same name
-					// elsewhere.
-					if (pr.MainModule.FileName.ToUpper() == path && PromptUserForAction())
+					if (pr.ProcessName == p1name)
 					{
-						pr.Kill();
-						// Waits at most 5000 ms so start-up is not held up indefinitely by a
-						// process that is slow to exit.
-						pr.WaitForExit(5000);
+						// The && short-circuits, so the user is only prompted for an "iesoop" process
+						// whose executable matches the VE install path, never for one of the same name
+						// elsewhere.
+						if (pr.MainModule.FileName.ToUpper() == path && PromptUserForAction())
+						{
+							pr.Kill();
+							// Waits at most 5000 ms so start-up is not held up indefinitely by a
+							// process that is slow to exit.
+							pr.WaitForExit(5000);
+						}
 					}
 				}
+				catch (System.ComponentModel.Win32Exception) { }
+				catch (InvalidOperationException) { }
+				pr.Dispose();
 			}
 
         }
@@ -343,9 +352,12 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 		/// <returns>true if ve.exe exists in the directory returned by _GetFullVEPathname</returns>
 		private bool VEExeExists()
 		{
-			// Uses the same quote-strip and trim as KillIESoopProcess; any exception from the
-			// native call propagates to CreateRibbonBar, where it fails the whole ribbon.
-			string path = _GetFullVEPathname();
+			// Uses the same quote-strip and trim as KillIESoopProcess; without the native library
+			// the button is left out.
+			string path;
+			try { path = _GetFullVEPathname(); }
+			catch (DllNotFoundException) { return false; }
+			catch (EntryPointNotFoundException) { return false; }
 			path = path.Replace('\"',' ');
 			path = path.Trim();
 			path = path + "ve.exe";
@@ -360,7 +372,10 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 		/// <returns>true if the SBEM button should be displayed</returns>
 		private bool SBEMCalcAllowed()
 		{
-			string path = _GetFullVEPathname();
+			string path;
+			try { path = _GetFullVEPathname(); }
+			catch (DllNotFoundException) { return false; }
+			catch (EntryPointNotFoundException) { return false; }
 			path = path.Replace('\"',' ');
 			path = path.Trim();
 			path = path + "veware.exe";
@@ -372,13 +387,13 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 			// Called first with a zero-length buffer so it returns the size needed, including the
 			// terminating null.
 			int cchData = GetLocaleInfo(LOCALE_USER_DEFAULT, LOCALE_ICOUNTRY, null, 0);
-		    // The buffer is pre-sized to that length so the second call can fill it in place.
-		    string lpLCData = new string(' ', cchData);
+		    // The buffer is pre-sized to that length so the second call can fill it.
+		    System.Text.StringBuilder lpLCData = new System.Text.StringBuilder(cchData);
 			GetLocaleInfo(LOCALE_USER_DEFAULT, LOCALE_ICOUNTRY, lpLCData, cchData);
 			
 			// Only the first two characters of the country code are compared; both veware.exe and
 			// a code of "44" are needed.
-			if( File.Exists(path) && lpLCData.Substring(0,2).Equals("44") )
+			if( File.Exists(path) && lpLCData.ToString().StartsWith("44") )
 			{
 				return true;
 			}

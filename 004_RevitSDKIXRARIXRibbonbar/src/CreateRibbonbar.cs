@@ -84,6 +84,7 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 
                 if (valueobj != null)
                     currentVersion = valueobj.ToString();
+                currentVeKey.Close();
             }
 
             return currentVersion;
@@ -136,18 +137,25 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
             {
                 // The name and the full path must both match, so an iesoop process run from some
                 // other folder is left alone. If the path lookup failed above, the search path is
-                // empty and no process can match.
-                if (program.ProcessName == searchProcessName && program.MainModule.FileName.ToUpper() == searchProcessPath)
+                // empty and no process can match. One that can't be read or ended (another
+                // user's, or one that has exited meanwhile) is left alone too.
+                try
                 {
-                    // The user is asked once for each matching process, and only a Yes ends it.
-                    if (PromptUserForAction())
+                    if (program.ProcessName == searchProcessName && program.MainModule.FileName.ToUpper() == searchProcessPath)
                     {
-                        program.Kill();
-                        // Waits at most 5000 ms for the process to exit and then carries on either
-                        // way.
-                        program.WaitForExit(5000);
+                        // The user is asked once for each matching process, and only a Yes ends it.
+                        if (PromptUserForAction())
+                        {
+                            program.Kill();
+                            // Waits at most 5000 ms for the process to exit and then carries on either
+                            // way.
+                            program.WaitForExit(5000);
+                        }
                     }
                 }
+                catch (System.ComponentModel.Win32Exception) { }
+                catch (InvalidOperationException) { }
+                program.Dispose();
             }
         }
 
@@ -159,8 +167,12 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
         private bool VEExeExists()
         {
             // Builds the install folder plus ve.exe the same way KillIESoopProcess builds its
-            // search path. The button appears only if that file exists.
-            String searchFilePath = _GetFullVEPathname();
+            // search path. The button appears only if that file exists; without the native
+            // library it is left out.
+            String searchFilePath;
+            try { searchFilePath = _GetFullVEPathname(); }
+            catch (System.DllNotFoundException) { return false; }
+            catch (System.EntryPointNotFoundException) { return false; }
             searchFilePath = searchFilePath.Replace('\"', ' ');
             searchFilePath = searchFilePath.Trim();
             searchFilePath += "ve.exe";
@@ -171,22 +183,24 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 
         private bool SBEMCalcAllowed()
         {
-            String searchFilePath = _GetFullVEPathname();
+            String searchFilePath;
+            try { searchFilePath = _GetFullVEPathname(); }
+            catch (System.DllNotFoundException) { return false; }
+            catch (System.EntryPointNotFoundException) { return false; }
             searchFilePath = searchFilePath.Replace('\"', ' ');
             searchFilePath = searchFilePath.Trim();
             searchFilePath += "veware.exe";
             searchFilePath = searchFilePath.ToUpper();
 
             // The first call passes no buffer and returns the length needed. The second call fills
-            // a string of that length.
+            // a buffer of that length.
             int charCount = GetLocaleInfo(1024, 0x00000005, null, 0);
-            string result = new string(' ', charCount);                  // Create a string with enough space for the return value
+            System.Text.StringBuilder result = new System.Text.StringBuilder(charCount); // Create a buffer with enough space for the return value
             GetLocaleInfo(1024, 0x00000005, result, charCount);          // Get the value
 
             // Both conditions must hold: veware.exe is present in the install folder and the
-            // locale value starts with "44". If the value were shorter than two characters,
-            // Substring would throw.
-            return (File.Exists(searchFilePath) && result.Substring(0, 2).Equals("44"));
+            // locale value starts with "44".
+            return (File.Exists(searchFilePath) && result.ToString().StartsWith("44"));
         }
 
         public Autodesk.Revit.IExternalApplication.Result CreateRibbonBar(ControlledApplication application)
@@ -297,8 +311,8 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
         public static extern int GetLocaleInfo(
             int Locale,
             int LCType,
-            [System.Runtime.InteropServices.In] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)]
-            string lpLCData, int cchData
+            [System.Runtime.InteropServices.Out]
+            System.Text.StringBuilder lpLCData, int cchData
         );
         #endregion
 
