@@ -32,7 +32,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 		public static extern int GetLocaleInfo(
 			int Locale,
 			int LCType,
-			[In, MarshalAs(UnmanagedType.LPWStr)] string lpLCData,
+			[Out] System.Text.StringBuilder lpLCData,
 			int cchData);
 		#endregion
 
@@ -50,6 +50,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 				object SAVersion;
 				if((SAVersion = SimApps.GetValue("CurrentVersion")) != null)
 					SimAppsVersion = SAVersion.ToString();
+				SimApps.Close();
 			}
 			return SimAppsVersion;
 		}
@@ -105,20 +106,31 @@ namespace Revit.SDK.IXRARIX.Toolbar
 			// equal it, so nothing is killed.
 			foreach (Process p in localByName)
 			{
-				// Kill all processes referred to as iesoop and the matching the installed version in Program Files
-				if (p.ProcessName == sProcName && p.MainModule.FileName.ToUpper() == processPath && PromptUserForAction())
+				// Kill all processes referred to as iesoop and the matching the installed version in Program Files;
+				// one that can't be read or ended (another user's, or one that has exited meanwhile) is left alone
+				try
 				{
-					p.Kill();
-					// Waits at most five seconds, so startup is not blocked indefinitely by a
-					// process that is slow to exit.
-					p.WaitForExit(5000);
+					if (p.ProcessName == sProcName && p.MainModule.FileName.ToUpper() == processPath && PromptUserForAction())
+					{
+						p.Kill();
+						// Waits at most five seconds, so startup is not blocked indefinitely by a
+						// process that is slow to exit.
+						p.WaitForExit(5000);
+					}
 				}
+				catch(System.ComponentModel.Win32Exception) {}
+				catch(System.InvalidOperationException) {}
+				p.Dispose();
             }
 		}
 
 		private bool VEExeExists()
 		{
-			string VEExe = _GetFullVEPathname();
+			// Without the engine's library the item is left out.
+			string VEExe;
+			try { VEExe = _GetFullVEPathname(); }
+			catch(System.DllNotFoundException) { return false; }
+			catch(System.EntryPointNotFoundException) { return false; }
 			VEExe = VEExe.Replace('"',' ');
 			VEExe = VEExe.Trim();
 			VEExe += "ve.exe";
@@ -129,7 +141,10 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
 		private bool SBEMCalcAllowed()
 		{
-			string VEExe = _GetFullVEPathname();
+			string VEExe;
+			try { VEExe = _GetFullVEPathname(); }
+			catch(System.DllNotFoundException) { return false; }
+			catch(System.EntryPointNotFoundException) { return false; }
 			VEExe = VEExe.Replace('"',' ');
 			VEExe = VEExe.Trim();
 			VEExe += "veware.exe";
@@ -139,13 +154,13 @@ namespace Revit.SDK.IXRARIX.Toolbar
 			// length 0 makes GetLocaleInfo return the number of characters it needs, including the
 			// terminator.
 			int bufferLength = GetLocaleInfo(0x400, 5, null, 0);
-			string lang = new string(' ', bufferLength);
+			System.Text.StringBuilder lang = new System.Text.StringBuilder(bufferLength);
 			GetLocaleInfo(0x400, 5, lang, bufferLength);
 
 			// The SBEM item is offered only when veware.exe is installed and the user's country
 			// code starts with "44", the UK dialling code. For example, a country code of "44"
 			// passes and "1" fails.
-			if (System.IO.File.Exists(VEExe) && lang.Substring(0,2).Equals("44"))
+			if (System.IO.File.Exists(VEExe) && lang.ToString().StartsWith("44"))
                 return true;
 			else
 				return false;
