@@ -16,37 +16,37 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
         public  void  ThreadWatchOverWrite()
         {
-            bool bOverWriteNotFound;
+            bool bOverWriteDisplayed;
             int  nRetry;
 
-            bOverWriteNotFound = false;
+            bOverWriteDisplayed = false;
             nRetry = 0;
 
 
             // Polls every 100 ms for at most 10 s until the overwrite prompt appears, so the Join
             // in ThreadWatchSaveAs returns even if the prompt never shows.
-            while(!bOverWriteNotFound && nRetry < 100)
+            while(!bOverWriteDisplayed && nRetry < 100)
             {
-                bOverWriteNotFound = genGB.IsOverWriteDisplayed();
+                bOverWriteDisplayed = genGB.IsOverWriteDisplayed();
                 Thread.Sleep(100);
                 nRetry++;
             }
             // Answers the host's yes/no overwrite prompt once it is on screen.
-            if (bOverWriteNotFound)
+            if (bOverWriteDisplayed)
                 genGB.ProcessRevitYN();
 
         }
 
         public  void  ThreadWatchSaveAs()
         {
-            bool bSaveAsNotFound;
+            bool bSaveAsDisplayed;
             int  nRetry;
             bool bOverWriteFound;
             Thread ownOverWriteThread;
 
             ownOverWriteThread = null;
             
-            bSaveAsNotFound = false;
+            bSaveAsDisplayed = false;
             bOverWriteFound = false;
             nRetry = 0;
 
@@ -55,9 +55,9 @@ namespace Revit.SDK.IXRARIX.Toolbar
             bOverWriteFound = File.Exists(projectInfo.m_fullVEgbXMLName);
             // Waits without a limit until the Save As dialog is displayed; nRetry only counts
             // attempts.
-            while (!bSaveAsNotFound)
+            while (!bSaveAsDisplayed)
             {
-                bSaveAsNotFound = genGB.IsSaveAsDisplayed();
+                bSaveAsDisplayed = genGB.IsSaveAsDisplayed();
                 Thread.Sleep(100);
                 nRetry++;
             }

@@ -14,12 +14,12 @@ namespace Revit.SDK.IXRARIX.Toolbar
         }
 
         /// <summary>
-        /// Add throws if s1 is already a key in dataMap, so each journal entry name can be written
+        /// Add throws if key is already in dataMap, so each journal entry name can be written
         /// only once per command run.
         /// </summary>
-        public static void WriteToJournalFile(ref IDictionary<string, string> dataMap, string s1, string s2)
+        public static void WriteToJournalFile(ref IDictionary<string, string> dataMap, string key, string value)
         {
-            dataMap.Add(s1, s2);
+            dataMap.Add(key, value);
         }
     }
 }

@@ -531,16 +531,16 @@ namespace Revit.SDK.IXRARIX.Toolbar
                     if (pelem != null)
                     {
                         System.Xml.XmlNode nelem = xDoc.CreateNode(System.Xml.XmlNodeType.Element, "", "ModifiedBy", "");
-                        System.Xml.XmlAttribute personId = xDoc.CreateAttribute("personId");
-                        personId.Value = "Revit IXRARIX Plugin";
-                        nelem.Attributes.Append(personId);
-                        personId = xDoc.CreateAttribute("programId");
-                        personId.Value = "IXRARIX";
-                        nelem.Attributes.Append(personId);
-                        personId = xDoc.CreateAttribute("date");
-                        personId.Value = "";
+                        System.Xml.XmlAttribute attribute = xDoc.CreateAttribute("personId");
+                        attribute.Value = "Revit IXRARIX Plugin";
+                        nelem.Attributes.Append(attribute);
+                        attribute = xDoc.CreateAttribute("programId");
+                        attribute.Value = "IXRARIX";
+                        nelem.Attributes.Append(attribute);
+                        attribute = xDoc.CreateAttribute("date");
+                        attribute.Value = "";
                         nelem.InnerText = "OverRideMEP";
-                        nelem.Attributes.Append(personId);
+                        nelem.Attributes.Append(attribute);
                         pelem.AppendChild(nelem);
                         xDoc.Save(projectInfo.m_fullVEgbXMLName);
                     }

@@ -13,11 +13,11 @@ namespace Revit.SDK.IXRARIX.Toolbar
 		}
 
 		/// <summary>
-		/// Stores s1 as the key and s2 as the value in the command's journal data map.
+		/// Stores the key and value in the command's journal data map.
 		/// </summary>
-		public static void WriteToJournalFile( ref StringStringMap dataMap, string s1, string s2 )
+		public static void WriteToJournalFile( ref StringStringMap dataMap, string key, string value )
 		{
-			dataMap.Insert( s1, s2 );
+			dataMap.Insert( key, value );
 		}
 	}
 }

@@ -386,10 +386,10 @@ namespace Revit.SDK.IXRARIX.Toolbar
 					{
 						// no elevation we need to add one ;- CreateNode()
 						elevationNode = gbXMLDoc.CreateNode( XmlNodeType.Element, "", "Elevation", "" );
-						XmlAttribute xmlnsAttr = gbXMLDoc.CreateAttribute( "unit" );
+						XmlAttribute unit = gbXMLDoc.CreateAttribute( "unit" );
 						// Level.Elevation is in Revit internal units, which are feet.
-						xmlnsAttr.Value = "Feet";
-						elevationNode.Attributes.Append( xmlnsAttr );
+						unit.Value = "Feet";
+						elevationNode.Attributes.Append( unit );
 						elevationNode.InnerText = ( l.Elevation ).ToString( System.Globalization.CultureInfo.InvariantCulture );
 						locationNode.AppendChild( elevationNode );
 						//save the file in place		
@@ -497,18 +497,18 @@ namespace Revit.SDK.IXRARIX.Toolbar
 				{
 							// we need to add a modified by section
 							XmlNode modified_by_element = d.CreateNode( XmlNodeType.Element, "", "ModifiedBy", "" );
-							XmlAttribute xmlnsAttr = d.CreateAttribute( "personId" );
-							xmlnsAttr.Value = "Revit IXRARIX Plugin";
-							modified_by_element.Attributes.Append( xmlnsAttr );
+							XmlAttribute attribute = d.CreateAttribute( "personId" );
+							attribute.Value = "Revit IXRARIX Plugin";
+							modified_by_element.Attributes.Append( attribute );
 
-							xmlnsAttr = d.CreateAttribute( "programId" );
-							xmlnsAttr.Value = "IXRARIX";
-							modified_by_element.Attributes.Append( xmlnsAttr );
+							attribute = d.CreateAttribute( "programId" );
+							attribute.Value = "IXRARIX";
+							modified_by_element.Attributes.Append( attribute );
 
-							xmlnsAttr = d.CreateAttribute( "date" );
-							xmlnsAttr.Value = "";
+							attribute = d.CreateAttribute( "date" );
+							attribute.Value = "";
 							modified_by_element.InnerText = "OverRideMEP";
-							modified_by_element.Attributes.Append( xmlnsAttr );
+							modified_by_element.Attributes.Append( attribute );
 							documentHistoryNode.AppendChild( modified_by_element );
 
 							// save file in place

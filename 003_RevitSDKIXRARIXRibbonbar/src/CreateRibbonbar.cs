@@ -281,7 +281,7 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
         public void KillIESoopProcess()
 		{
 			Process[] processes = Process.GetProcesses();
-			string p1name = "iesoop";
+			string processName = "iesoop";
 			string path = "";
 			//get the VE exe path
 			try
@@ -315,7 +315,7 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 				// meanwhile) is left alone.
 				try
 				{
-					if (pr.ProcessName == p1name)
+					if (pr.ProcessName == processName)
 					{
 						// The && short-circuits, so the user is only prompted for an "iesoop" process
 						// whose executable matches the VE install path, never for one of the same name
@@ -413,7 +413,7 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 			string thisAssemblyPath = this.GetType().Assembly.Location;
 			// Buttons run their commands from the commands assembly expected in the same folder as
 			// this one; the name is swapped in place in the full path.
-			string thisAssemblyPath2 = thisAssemblyPath.Replace("SelvaRia.dll", "IXRARIXRevitCommands2016.dll");
+			string commandsAssemblyPath = thisAssemblyPath.Replace("SelvaRia.dll", "IXRARIXRevitCommands2016.dll");
 			string localPath = Path.GetDirectoryName(thisAssemblyPath);
 			
 			
@@ -434,7 +434,7 @@ namespace Revit.SDK.IXRARIX.Ribbonbar
 								new PushButtonData(
 									  b.buttonName_
 									, b.buttonText_
-									, thisAssemblyPath2
+									, commandsAssemblyPath
 									, b.className_
 								)
 							) as PushButton;

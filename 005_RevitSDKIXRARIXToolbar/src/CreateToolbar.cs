@@ -76,7 +76,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 		/// </summary>
 		public void KillIESoopProcess()
 		{
-			Process[] localByName = Process.GetProcesses();
+			Process[] localProcesses = Process.GetProcesses();
 			string sProcName = "iesoop";
 			string processPath = "";
 
@@ -104,7 +104,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
 			// If the engine path could not be read, processPath stays "" and no process name can
 			// equal it, so nothing is killed.
-			foreach (Process p in localByName)
+			foreach (Process p in localProcesses)
 			{
 				// Kill all processes referred to as iesoop and the matching the installed version in Program Files;
 				// one that can't be read or ended (another user's, or one that has exited meanwhile) is left alone

@@ -2,7 +2,7 @@ namespace RevitIniExternalApplication {
     class RevitIniExternalApplication {
         public static void Main(string[] args) {
             try {
-                string assemblyPath = null;
+                string iniPath = null;
 
                 string section = "[ExternalApplications]";
                 string className = "Revit.SDK.IXRARIX.Toolbar.CreateToolbar";
@@ -11,16 +11,16 @@ namespace RevitIniExternalApplication {
 
                 if (args.Length >= 2)
                 {
-                    assemblyPath = args[1];
-                    if (args[0].IndexOf("x64") > 0 && assemblyPath.IndexOf(" (x86)") > 0)
+                    iniPath = args[1];
+                    if (args[0].IndexOf("x64") > 0 && iniPath.IndexOf(" (x86)") > 0)
                     {
                         // remove location string for 32-bit programs, to get location within x64 program directory
-                        assemblyPath = assemblyPath.Remove(assemblyPath.IndexOf(" (x86)"), 6);
+                        iniPath = iniPath.Remove(iniPath.IndexOf(" (x86)"), 6);
                     }
                 }
 
-                // if no assemblypath was supplied as 2nd parameter or specified file cannot be found
-                if (assemblyPath == null || !System.IO.File.Exists(assemblyPath))
+                // if no ini path was supplied as 2nd parameter or specified file cannot be found
+                if (iniPath == null || !System.IO.File.Exists(iniPath))
                 {
                     System.Environment.ExitCode = 1;
                     throw new System.IO.FileNotFoundException(
@@ -28,7 +28,7 @@ namespace RevitIniExternalApplication {
                 }
 
                 // read into iniContents
-                System.IO.StreamReader reader = System.IO.File.OpenText(assemblyPath);
+                System.IO.StreamReader reader = System.IO.File.OpenText(iniPath);
                 string iniContents = reader.ReadToEnd().Replace(System.Environment.NewLine, "\n");
                 reader.Dispose();
 
@@ -153,15 +153,15 @@ namespace RevitIniExternalApplication {
                         }
 
                         //update Ext. App count
-                        int extappcount = 1;
-                        int removalSuffix = 0;
-                        while (extappcount < 10)
+                        int suffix = 1;
+                        int extappcount = 0;
+                        while (suffix < 10)
                         {
-                            if (iniContents.IndexOf("EAAssembly" + extappcount, sectionlocation) > 0)
+                            if (iniContents.IndexOf("EAAssembly" + suffix, sectionlocation) > 0)
                             {
-                                removalSuffix++;
+                                extappcount++;
                             }
-                            extappcount++;
+                            suffix++;
                         }
 
                         int countLocationStart = iniContents.IndexOf("EACount=", sectionlocation);
@@ -174,17 +174,17 @@ namespace RevitIniExternalApplication {
                         // get old external application count line
                         string origEACountLine = iniContents.Substring(countLocationStart, countLocationEnd - countLocationStart);
                         // replace original line with updated line
-                        iniContents = iniContents.Replace(origEACountLine, "EACount=" + removalSuffix);
+                        iniContents = iniContents.Replace(origEACountLine, "EACount=" + extappcount);
                     }
                 }
 
                 // read in file permissions, remove old file
-                System.Security.AccessControl.FileSecurity fileSec = System.IO.File.GetAccessControl(assemblyPath);
-                System.IO.File.Copy(assemblyPath, assemblyPath + ".bak", true);
-                System.IO.File.Delete(assemblyPath);
+                System.Security.AccessControl.FileSecurity fileSec = System.IO.File.GetAccessControl(iniPath);
+                System.IO.File.Copy(iniPath, iniPath + ".bak", true);
+                System.IO.File.Delete(iniPath);
 
                 // write out to file
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(assemblyPath);
+                System.IO.StreamWriter sw = new System.IO.StreamWriter(iniPath);
                 sw.Write(iniContents.Replace("\n", System.Environment.NewLine));
                 sw.Flush();
                 sw.Dispose();
@@ -196,7 +196,7 @@ namespace RevitIniExternalApplication {
                 fileSec.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(fileAccessId,
                     System.Security.AccessControl.FileSystemRights.ReadAndExecute,
                     System.Security.AccessControl.AccessControlType.Allow));
-                System.IO.File.SetAccessControl(assemblyPath, fileSec);
+                System.IO.File.SetAccessControl(iniPath, fileSec);
             }
             catch (System.Exception ex)
             {
