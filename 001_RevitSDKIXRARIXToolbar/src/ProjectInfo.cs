@@ -73,11 +73,11 @@ namespace Revit.SDK.IXRARIX.Toolbar
         }
 
         /// <summary>
-        /// The save check runs only from RevitBeta2008 onward; older API versions always pass.
+        /// The save check runs only from REVIT_API_VERSION_2009 onward; older API versions always pass.
         /// </summary>
         public static bool CheckSaveDocument(Autodesk.Revit.UI.UIApplication app)
         {
-            if ((applicationInfo.GetAPIVersion(app) >= applicationInfo.RevitAPIVersion.RevitBeta2008) && !CheckSaveDocumentAPI(app))
+            if ((applicationInfo.GetAPIVersion(app) >= applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2009) && !CheckSaveDocumentAPI(app))
             {
                 return false;
             }
@@ -552,7 +552,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
         /// <summary>
         /// Settings are loaded once and then cached; if loading throws, userSettings stays null and
-        /// later reads of it throw NullReferenceException. Before the Revit2011 API, result stays
+        /// later reads of it throw NullReferenceException. Before REVIT_API_VERSION_2011, result stays
         /// false and nothing is exported.
         /// </summary>
         public static bool GenerategbXML(Autodesk.Revit.UI.UIApplication app, ref IDictionary<String, String> dataMap)
@@ -573,7 +573,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
             bool result = false;
             bool gbSaveElevation = true;
 
-            if (applicationInfo.GetAPIVersion(app) >= applicationInfo.RevitAPIVersion.Revit2011)
+            if (applicationInfo.GetAPIVersion(app) >= applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2011)
             {
                 result = API2016GenerategbXML(app, ref dataMap);
             }

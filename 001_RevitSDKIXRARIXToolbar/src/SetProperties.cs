@@ -112,9 +112,9 @@ namespace Revit.SDK.IXRARIX.Toolbar
             string revitVersionName = projectInfo.GetAppVersionName(m_app);
             applicationInfo.RevitAPIVersion revitAPIVersion = applicationInfo.GetAPIVersion(m_app);
 
-            // From Revit2011 on, this condition is always true, so the category setting decides
+            // From REVIT_API_VERSION_2011 on, this condition is always true, so the category setting decides
             // which elements are checked.
-            if (((revitVersionName.Contains("MEP")) && revitAPIVersion >= applicationInfo.RevitAPIVersion.RevitBeta2008) || (revitAPIVersion >= applicationInfo.RevitAPIVersion.Revit2011))
+            if (((revitVersionName.Contains("MEP")) && revitAPIVersion >= applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2009) || (revitAPIVersion >= applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2011))
             {
                 return CheckMEP2011Loop();
             }
@@ -157,7 +157,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
                 string revitVersionName = projectInfo.GetAppVersionName(m_app);
                 applicationInfo.RevitAPIVersion revitAPIVersion = applicationInfo.GetAPIVersion(m_app);
 
-                bool checkSpaces = ((revitVersionName.Contains("MEP")) && revitAPIVersion >= applicationInfo.RevitAPIVersion.RevitBeta2008) || (revitAPIVersion >= applicationInfo.RevitAPIVersion.Revit2011);
+                bool checkSpaces = ((revitVersionName.Contains("MEP")) && revitAPIVersion >= applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2009) || (revitAPIVersion >= applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2011);
                 UserSettings userSettings = new UserSettings();
                 if (checkSpaces && userSettings.currentgbXMLExportCategory == 1)
                 {
@@ -172,7 +172,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
             if (projectInfo.InitProjectNames(m_app) == false)
             {
-                if (applicationInfo.GetAPIVersion(m_app) > applicationInfo.RevitAPIVersion.RevitBeta2008)
+                if (applicationInfo.GetAPIVersion(m_app) > applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2009)
                 {
                     message = "Please open a valid Revit model or save your current project prior to running import model";                    
                 }

@@ -62,7 +62,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
                     // outdated model; the user chooses whether to carry on.
                     if (mitdt < thdt)
                     {
-                        if (applicationInfo.GetAPIVersion(m_app) > applicationInfo.RevitAPIVersion.RevitBeta2008)
+                        if (applicationInfo.GetAPIVersion(m_app) > applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2009)
                         {
                             dr = MessageBox.Show("The current Revit model has changes that will not be reflected in the toolkit " +
                                 "calculations.\n\nPress Yes: Continue toolkit calculations with a potentially outdated model.\n" +
@@ -89,7 +89,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
                 }
                 else
                 {
-                    if (applicationInfo.GetAPIVersion(m_app) > applicationInfo.RevitAPIVersion.RevitBeta2008)
+                    if (applicationInfo.GetAPIVersion(m_app) > applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2009)
                     {
                         message = "Please import model prior to running the toolkits";                        
                     }

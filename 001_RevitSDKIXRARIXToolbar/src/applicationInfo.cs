@@ -22,8 +22,6 @@ namespace Revit.SDK.IXRARIX.Toolbar
             /// </summary>
             REVIT_API_VERSION_2016,
             REVIT_API_VERSION_2020,
-            RevitBeta2008 = REVIT_API_VERSION_2009,
-            Revit2011 = REVIT_API_VERSION_2011,
         };
 
         static public bool IsMEP(UIApplication app)
