@@ -127,8 +127,8 @@ namespace Revit.SDK.IXRARIX.Toolbar
             this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(429, 154);
-            this.Controls.Add((System.Windows.Forms.Control)this.lstSupportInfo);
-            this.Controls.Add((System.Windows.Forms.Control)this.btnClose);
+            this.Controls.Add(this.lstSupportInfo);
+            this.Controls.Add(this.btnClose);
             this.Icon = (System.Drawing.Icon)componentResourceManager.GetObject("$this.Icon");
             this.MaximizeBox = false;
             this.MinimizeBox = false;

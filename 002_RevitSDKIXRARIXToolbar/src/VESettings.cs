@@ -325,16 +325,16 @@ namespace Revit.SDK.IXRARIX.Toolbar
             this.radioImperial.UseVisualStyleBackColor = true;
             this.radioImperial.CheckedChanged += new System.EventHandler(this.radioImperial_CheckedChanged);
 
-            this.tabControlSettings.Controls.Add((System.Windows.Forms.Control)this.tabPageUnits);
-            this.tabControlSettings.Controls.Add((System.Windows.Forms.Control)this.tabPageExport);
+            this.tabControlSettings.Controls.Add(this.tabPageUnits);
+            this.tabControlSettings.Controls.Add(this.tabPageExport);
             this.tabControlSettings.Location = new System.Drawing.Point(12, 12);
             this.tabControlSettings.Name = "tabControlSettings";
             this.tabControlSettings.SelectedIndex = 0;
             this.tabControlSettings.Size = new System.Drawing.Size(339, 141);
             this.tabControlSettings.TabIndex = 3;
 
-            this.tabPageUnits.Controls.Add((System.Windows.Forms.Control)this.radioMetric);
-            this.tabPageUnits.Controls.Add((System.Windows.Forms.Control)this.radioImperial);
+            this.tabPageUnits.Controls.Add(this.radioMetric);
+            this.tabPageUnits.Controls.Add(this.radioImperial);
             this.tabPageUnits.Location = new System.Drawing.Point(4, 22);
             this.tabPageUnits.Name = "tabPageUnits";
             this.tabPageUnits.Padding = new System.Windows.Forms.Padding(3);
@@ -343,12 +343,12 @@ namespace Revit.SDK.IXRARIX.Toolbar
             this.tabPageUnits.Text = "Units";
             this.tabPageUnits.UseVisualStyleBackColor = true;
 
-            this.tabPageExport.Controls.Add((System.Windows.Forms.Control)this.checkBoxHvac);
-            this.tabPageExport.Controls.Add((System.Windows.Forms.Control)this.chkOverrideMEP);
-            this.tabPageExport.Controls.Add((System.Windows.Forms.Control)this.labelComplexity);
-            this.tabPageExport.Controls.Add((System.Windows.Forms.Control)this.comboBoxgbXMLOptions);
-            this.tabPageExport.Controls.Add((System.Windows.Forms.Control)this.labelCategory);
-            this.tabPageExport.Controls.Add((System.Windows.Forms.Control)this.comboBoxgbXMLCategories);
+            this.tabPageExport.Controls.Add(this.checkBoxHvac);
+            this.tabPageExport.Controls.Add(this.chkOverrideMEP);
+            this.tabPageExport.Controls.Add(this.labelComplexity);
+            this.tabPageExport.Controls.Add(this.comboBoxgbXMLOptions);
+            this.tabPageExport.Controls.Add(this.labelCategory);
+            this.tabPageExport.Controls.Add(this.comboBoxgbXMLCategories);
             this.tabPageExport.Location = new System.Drawing.Point(4, 22);
             this.tabPageExport.Name = "tabPageExport";
             this.tabPageExport.Padding = new System.Windows.Forms.Padding(3);
@@ -404,9 +404,9 @@ namespace Revit.SDK.IXRARIX.Toolbar
             this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(359, 197);
-            this.Controls.Add((System.Windows.Forms.Control)this.tabControlSettings);
-            this.Controls.Add((System.Windows.Forms.Control)this.btnCancel);
-            this.Controls.Add((System.Windows.Forms.Control)this.btnOK);
+            this.Controls.Add(this.tabControlSettings);
+            this.Controls.Add(this.btnCancel);
+            this.Controls.Add(this.btnOK);
             this.Icon = (System.Drawing.Icon)componentResourceManager.GetObject("$this.Icon");
             this.Name = "VESettings";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
