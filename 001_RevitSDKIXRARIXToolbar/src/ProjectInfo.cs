@@ -92,27 +92,26 @@ namespace Revit.SDK.IXRARIX.Toolbar
         /// </summary>
         public static String GetVELocation()
         {
-            String thestring = "";
+            String veLocation = "";
 
             try
             {
-                string abc = _GetFullVEPathname();
-                abc = abc.Replace('"', ' ');
-                abc = abc.Trim();
-                thestring = abc;
+                veLocation = _GetFullVEPathname();
+                veLocation = veLocation.Replace('"', ' ');
+                veLocation = veLocation.Trim();
             }
             catch (System.DllNotFoundException de)
             {
                 System.Windows.Forms.MessageBox.Show(de.ToString());
-                return thestring;
+                return veLocation;
             }
             catch (System.EntryPointNotFoundException ee)
             {
                 System.Windows.Forms.MessageBox.Show(ee.ToString());
-                return thestring;
+                return veLocation;
             }
 
-            return (thestring);
+            return (veLocation);
         }
 
         /// <summary>
@@ -136,10 +135,8 @@ namespace Revit.SDK.IXRARIX.Toolbar
         /// </summary>
         public static void ReplaceSpecialCharactersInVEProject()
         {
-            string tmp = ReplaceChars(projectInfo.m_veFolderName, "¬`£%^*(){}@‘~#-+&", '_');
-            projectInfo.m_veFolderName = tmp;
-            tmp = ReplaceChars(projectInfo.m_veMITName, "¬`£%^*(){}@‘~#-+&", '_');
-            projectInfo.m_veMITName = tmp;
+            projectInfo.m_veFolderName = ReplaceChars(projectInfo.m_veFolderName, "¬`£%^*(){}@‘~#-+&", '_');
+            projectInfo.m_veMITName = ReplaceChars(projectInfo.m_veMITName, "¬`£%^*(){}@‘~#-+&", '_');
 
             projectInfo.m_veProjectPath = projectInfo.m_revitProjectPath + "\\" + projectInfo.m_veFolderName;
             projectInfo.m_fullVEProjectName = projectInfo.m_veProjectPath + "\\" + projectInfo.m_veMITName;

@@ -193,17 +193,14 @@ namespace Revit.SDK.IXRARIX.Toolbar
                 // processes started later do not inherit toolbar mode.
                 Environment.SetEnvironmentVariable("AUTOMATIC_HVAC_DECISION", "TRUE");
                 Environment.SetEnvironmentVariable("TOOLBAR", "TRUE");
-                UInt32 pid = GetCurrentProcessId();
-                String spid = pid.ToString();
-                Environment.SetEnvironmentVariable("TOOLBAR_PID", spid);
+                Environment.SetEnvironmentVariable("TOOLBAR_PID", GetCurrentProcessId().ToString());
                 if (CheckFilePath(projectInfo.m_fullVEgbXMLName))
                 {
                     ModXControl.OpengbXMLProject(projectInfo.m_fullVEgbXMLName);
                 }
                 Environment.SetEnvironmentVariable("AUTOMATIC_HVAC_DECISION", "FALSE");
                 Environment.SetEnvironmentVariable("TOOLBAR", "FALSE");
-                spid = "";
-                Environment.SetEnvironmentVariable("TOOLBAR_PID", spid);
+                Environment.SetEnvironmentVariable("TOOLBAR_PID", "");
             }
 
             return applicationInfo.GetApplicationSuccessOrCancelReturnCode(m_app);

@@ -46,9 +46,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
                 if (ModXControl.IsAlive() && ModXControl.m_projectLoaded)
                 {
                     Environment.SetEnvironmentVariable("TOOLBAR", "TRUE");
-                    UInt32 pid = GetCurrentProcessId();
-                    String spid = pid.ToString();
-                    Environment.SetEnvironmentVariable("TOOLBAR_PID", spid);
+                    Environment.SetEnvironmentVariable("TOOLBAR_PID", GetCurrentProcessId().ToString());
                     // When the plain .mit name does not exist, the path with the special
                     // characters replaced is tried instead.
                     if (!System.IO.File.Exists(projectInfo.m_fullVEProjectName))
@@ -84,8 +82,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
                     // Resets the variables whether or not the user carried on, so they do not leak
                     // into later commands.
                     Environment.SetEnvironmentVariable("TOOLBAR", "FALSE");
-                    spid = "";
-                    Environment.SetEnvironmentVariable("TOOLBAR_PID", spid);
+                    Environment.SetEnvironmentVariable("TOOLBAR_PID", "");
                 }
                 else
                 {

@@ -129,9 +129,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 			// Both variables are set only for the length of the call and reset afterwards. Child
 			// processes started during the call inherit them.
 			System.Environment.SetEnvironmentVariable( "TOOLBAR", "TRUE" );
-			UInt32 env_pid = GetCurrentProcessId();
-			string pid = env_pid.ToString();
-			System.Environment.SetEnvironmentVariable( "TOOLBAR_PID", pid );
+			System.Environment.SetEnvironmentVariable( "TOOLBAR_PID", GetCurrentProcessId().ToString() );
 			ModXControl.DoUnkeyedVECalcs( ModxCalcType.DOVECALCS_SHELL_IMPORT_PREFERENCES );
 			System.Environment.SetEnvironmentVariable( "TOOLBAR", "FALSE" );
 			System.Environment.SetEnvironmentVariable( "TOOLBAR_PID", "" );

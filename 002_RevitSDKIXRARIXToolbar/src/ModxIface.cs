@@ -178,8 +178,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
                 // The result of this first pass is discarded. Only the requested calculation's
                 // result is returned.
                 DoVECalcs(check_calcs_type);
-                short calcs_type = (short)calcType;
-                return DoVECalcs(calcs_type);
+                return DoVECalcs((short)calcType);
             }
 
             return m_ModxWrapper.DoUnkeyedVECalcs(calcType);

@@ -50,8 +50,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
 		public static ProjectInfo GetActiveDocumentProjectInfo( UIApplication app )
 		{
-			Document d = app.ActiveUIDocument.Document;
-			return d.ProjectInformation;
+			return app.ActiveUIDocument.Document.ProjectInformation;
 		}
 
 		public static string GetAppVersionName( UIApplication app )
@@ -96,12 +95,11 @@ namespace Revit.SDK.IXRARIX.Toolbar
 			//get VE path
 			try
 			{
-				string ourtoolkitpath = _GetFullVEPathname();
+				stToolkitPath = _GetFullVEPathname();
 				// Quotes become spaces, and Trim removes only those at the ends. If the DLL or
 				// entry point is missing, the result is an empty string.
-				ourtoolkitpath = ourtoolkitpath.Replace( '"', ' ' );//get rid of quotes from api call
-				ourtoolkitpath=ourtoolkitpath.Trim();
-				stToolkitPath = ourtoolkitpath;
+				stToolkitPath = stToolkitPath.Replace( '"', ' ' );//get rid of quotes from api call
+				stToolkitPath=stToolkitPath.Trim();
 			}
 			catch( DllNotFoundException dllNFE )
 			{
@@ -132,11 +130,9 @@ namespace Revit.SDK.IXRARIX.Toolbar
 			// 'A_B_1_'. m_revitProjectPath itself is left unchanged.
 			const string theSpecialChars = "¬`£%^*(){}@‘~#-+&";
 
-			string veFNamePath = ReplaceChars( m_veFolderName, theSpecialChars, '_' );
-			m_veFolderName = veFNamePath;
+			m_veFolderName = ReplaceChars( m_veFolderName, theSpecialChars, '_' );
 
-			string veFPathPath = ReplaceChars( m_veMITName, theSpecialChars, '_' );
-			m_veMITName = veFPathPath;
+			m_veMITName = ReplaceChars( m_veMITName, theSpecialChars, '_' );
 
 			// now update all full names
 			m_veProjectPath = m_revitProjectPath + "\\" + m_veFolderName;
@@ -412,7 +408,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
 				if( !System.IO.File.Exists( m_fullVEgbXMLName ) || ( gbXMLfileLastWrite < rvtProjectFileLastWrite ) || RegenerategbXML( app, m_fullVEgbXMLName ) || userSettings.SettingsChanged() )
 				{
-					ProjectInfo pInfo =	GetActiveDocumentProjectInfo( app );
+					GetActiveDocumentProjectInfo( app );
 
 					EnergyDataSettings eds = EnergyDataSettings.GetFromDocument( app.ActiveUIDocument.Document );
 					// The stored setting must convert to an int that names a gbXMLExportComplexity

@@ -259,18 +259,18 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
 				iesve.Append(MenuItem.MenuType.SeparatorMenu);
 
-				MenuItem iesvecom = iesve.Append(MenuItem.MenuType.BasicMenu, "IESVE.com", Commands, "Revit.SDK.IXRARIX.Toolbar.IESVECOM");
+				iesve.Append(MenuItem.MenuType.BasicMenu, "IESVE.com", Commands, "Revit.SDK.IXRARIX.Toolbar.IESVECOM");
 
-				MenuItem modelGuidance = iesve.Append(MenuItem.MenuType.BasicMenu, "Model Guidance", Commands, "Revit.SDK.IXRARIX.Toolbar.ModelGuidance");
+				iesve.Append(MenuItem.MenuType.BasicMenu, "Model Guidance", Commands, "Revit.SDK.IXRARIX.Toolbar.ModelGuidance");
 
 				// Help is left out of the menu for the two 2008 product names.
 				if (application.VersionName != "Revit Architecture 2008" && application.VersionName != "Revit MEP 2008")
 				{
-					MenuItem help = iesve.Append(MenuItem.MenuType.BasicMenu, "Help", Commands, "Revit.SDK.IXRARIX.Toolbar.HelpVE"); 
+					iesve.Append(MenuItem.MenuType.BasicMenu, "Help", Commands, "Revit.SDK.IXRARIX.Toolbar.HelpVE"); 
 				}
 
 				iesve.Append(MenuItem.MenuType.SeparatorMenu);
-				MenuItem about = iesve.Append(MenuItem.MenuType.BasicMenu, "About...", Commands, "Revit.SDK.IXRARIX.Toolbar.ShowAboutIXRARIXToolbar");
+				iesve.Append(MenuItem.MenuType.BasicMenu, "About...", Commands, "Revit.SDK.IXRARIX.Toolbar.ShowAboutIXRARIXToolbar");
 			}
 			catch (System.Exception)
 			{
