@@ -207,18 +207,18 @@ namespace Revit.SDK.IXRARIX.Toolbar
             }
             // setup defaults, also current
             this.currentExport = this.defaultExport = UserSettings.DEFAULT_EXPORT;
-            this.currentSave = this.defaultSave = "S";
-            this.currentYes = this.defaultYes = "Y";
-            this.currentAuto = this.defaultAuto = true;
+            this.currentSave = this.defaultSave = UserSettings.DEFAULT_SAVE;
+            this.currentYes = this.defaultYes = UserSettings.DEFAULT_YES;
+            this.currentAuto = this.defaultAuto = UserSettings.DEFAULT_AUTO;
             this.currentReplace = this.defaultReplace = UserSettings.DEFAULT_REPLACE;
             this.currentSaveAs = this.defaultSaveAs = UserSettings.DEFAULT_SAVEAS;
             // The native library is queried on every construction. If modxapi.dll cannot be
             // loaded, the exception leaves the constructor.
             this.currentImperial = this.defaultImperial = _SetVEUnits(-1, null, null) == 1;
-            this.currentgbXMLExport = this.defaultgbXMLExport = "0";
-            this.currentgbXMLExportCategory = this.defaultgbXMLExportCategory = 1;
-            this.currentOverride = this.defaultOverride = false;
-            this.currentExportHvac = this.defaultExportHvac = false;
+            this.currentgbXMLExport = this.defaultgbXMLExport = UserSettings.DEFAULT_GBXML_EXPORT;
+            this.currentgbXMLExportCategory = this.defaultgbXMLExportCategory = UserSettings.DEFAULT_GBXML_EXPORT_CATEGORY;
+            this.currentOverride = this.defaultOverride = UserSettings.DEFAULT_OVERRIDE;
+            this.currentExportHvac = this.defaultExportHvac = UserSettings.DEFAULT_HVAC;
             LoadSettings();
         }
 
