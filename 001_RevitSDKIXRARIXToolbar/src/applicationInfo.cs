@@ -61,7 +61,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
 
 
-            }
+        }
 
         static public bool APIHasgbXMLExtendedOptions(UIApplication app)
         {

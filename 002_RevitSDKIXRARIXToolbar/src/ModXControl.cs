@@ -32,7 +32,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 					MessageBox.Show( ex.ToString() );
 					throw;
 				}
-		}
+			}
 
 			return modx;
 		}
@@ -118,7 +118,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 				if( !failed )
 				{
 					m_projectLoaded = ( result > 0 );
-	}
+				}
 			}
 			else
 			{
@@ -128,7 +128,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 				{
 					result = GetModX().OpengbXMLProject( gbXMLPath );
 					m_projectLoaded = ( result > 0 );
-		}
+				}
 				else
 				{
 					const string msg = "gbXML file does not exist - please save your current document to allow gbXML export";

@@ -313,7 +313,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
             }
 
             return ret;
-          }
+        }
 
         // @mfunc void | Revit::SDK::Toolbar | ModxIface | ModxIface() | Constructor
         // @rdesc void
@@ -358,7 +358,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
         public void HideForm()
         {
 
-      }
+        }
 
         // @mfunc public void | Revit::SDK::Toolbar | ModxIface | ShowForm | Show the sustainability toolkit form
         // @rdesc void

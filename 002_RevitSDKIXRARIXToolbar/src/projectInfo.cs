@@ -163,7 +163,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 				m_veGeneralThermalPropertiesFileName = m_revitProjectPath + "\\" + m_veProjectgbXMLFileName + "GeneralThermalProperties.agptxml";
 				m_veProjectgbXMLFileName += ".xml";
 				m_fullVEgbXMLName = m_revitProjectPath + '\\' + m_veProjectgbXMLFileName;
-	}
+			}
 			return true;
 		}
 
@@ -188,7 +188,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 				while( m_veProjectgbXMLFileName.Contains( "." ) )
 				{
 					m_veProjectgbXMLFileName = m_veProjectgbXMLFileName.Remove( m_veProjectgbXMLFileName.LastIndexOf( '.' ), 1 );
-		}
+				}
 				m_veFolderName = m_veProjectgbXMLFileName + "torrevel";
 				m_veMITName = m_veProjectgbXMLFileName + "torrevel" + ".mit";
 				m_veProjectPath = m_revitProjectPath + "\\" + m_veFolderName;
@@ -196,7 +196,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 				m_veGeneralThermalPropertiesFileName = m_revitProjectPath + "\\" + m_veProjectgbXMLFileName + "torrevelGeneralThermalProperties" + ".agptxml";
 				m_veProjectgbXMLFileName += "torrevel.xml";
 				m_fullVEgbXMLName = m_revitProjectPath + '\\' + m_veProjectgbXMLFileName;
-		}
+			}
 
 			return true;
 		}
@@ -227,7 +227,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 					{
 						MessageBox.Show( ex.ToString() );
 					}
-		}
+				}
 
 				DateTime fullVEgbXMLName_LastWriteTime = System.IO.File.GetLastWriteTime( m_fullVEgbXMLName );
 				DateTime fullRevitProjectName_LastWritetime = System.IO.File.GetLastWriteTime( m_fullRevitProjectName );
@@ -259,7 +259,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 						Logging.WriteToJournalFile( ref dataMap, "IXRARIX Auto4", "" );
 						th.Join();
 						Logging.WriteToJournalFile( ref dataMap, "IXRARIX Auto5", "" );
-		}
+					}
 				}
 
 			}
@@ -391,9 +391,9 @@ namespace Revit.SDK.IXRARIX.Toolbar
 						//save the file in place		
 						gbXMLDoc.Save( m_fullVEgbXMLName );
 					}
-	}
-}
-	}
+				}
+			}
+		}
 
 		private static bool API2011GenerategbXML( UIApplication app, ref StringStringMap dataMap )
 		{
@@ -429,7 +429,7 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
 					// Forces OpengbXMLProject to take its first-open path for the new file.
 					ModXControl.m_projectLoaded = false;
-			}
+				}
 			}
 			catch( Exception ex )
 			{
@@ -484,13 +484,13 @@ namespace Revit.SDK.IXRARIX.Toolbar
 				else
 				{
 					if( over_riding )
-				{
+					{
 						const string documentHistoryXpath = @"/gb:gbXML/gb:DocumentHistory";
 
 						XmlNode documentHistoryNode = d.DocumentElement.SelectSingleNode( documentHistoryXpath, nsmgr );
 
 						if( null != documentHistoryNode )
-				{
+						{
 							// we need to add a modified by section
 							XmlNode modified_by_element = d.CreateNode( XmlNodeType.Element, "", "ModifiedBy", "" );
 							XmlAttribute attribute = d.CreateAttribute( "personId" );
