@@ -112,8 +112,8 @@ namespace Revit.SDK.IXRARIX.Toolbar
             string revitVersionName = projectInfo.GetAppVersionName(m_app);
             applicationInfo.RevitAPIVersion revitAPIVersion = applicationInfo.GetAPIVersion(m_app);
 
-            // From REVIT_API_VERSION_2011 on, this condition is always true, so the category setting decides
-            // which elements are checked.
+            // From REVIT_API_VERSION_2011 on, this condition is always true, so the category setting
+            // decides which elements are checked.
             if (((revitVersionName.Contains("MEP")) && revitAPIVersion >= applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2009) || (revitAPIVersion >= applicationInfo.RevitAPIVersion.REVIT_API_VERSION_2011))
             {
                 return CheckMEP2011Loop();
