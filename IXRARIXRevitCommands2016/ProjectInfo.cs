@@ -73,7 +73,8 @@ namespace Revit.SDK.IXRARIX.Toolbar
         }
 
         /// <summary>
-        /// The save check runs only from REVIT_API_VERSION_2009 onward; older API versions always pass.
+        /// The save check runs only from REVIT_API_VERSION_2009 onward; older API versions always
+        /// pass.
         /// </summary>
         public static bool CheckSaveDocument(Autodesk.Revit.UI.UIApplication app)
         {
@@ -549,8 +550,8 @@ namespace Revit.SDK.IXRARIX.Toolbar
 
         /// <summary>
         /// Settings are loaded once and then cached; if loading throws, userSettings stays null and
-        /// later reads of it throw NullReferenceException. Before REVIT_API_VERSION_2011, result stays
-        /// false and nothing is exported.
+        /// later reads of it throw NullReferenceException. Before REVIT_API_VERSION_2011, result
+        /// stays false and nothing is exported.
         /// </summary>
         public static bool GenerategbXML(Autodesk.Revit.UI.UIApplication app, ref IDictionary<String, String> dataMap)
         {
